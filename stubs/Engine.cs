@@ -42,11 +42,6 @@ namespace UnityEngine
             }
         }
 
-        public static void Run(float seconds)
-        {
-            for (float end = Time.time + seconds; Time.time < end;) Step();
-        }
-
         public static void Reset()
         {
             foreach (Object o in Object.live.ToList()) DestroyNow(o);
