@@ -90,6 +90,9 @@ namespace TikkaMasala.Example
             return bowl;
         }
 
+        public static MeshRenderer[] Puddles() =>
+            Object.FindObjectsOfType<MeshRenderer>().Where(r => r.name == "TikkaMasalaSplat").ToArray();
+
         // Runs frames for the given stand-in seconds; returns the sounds that played in them.
         public static List<AudioSource> Run(float seconds)
         {

@@ -32,8 +32,8 @@ namespace TikkaMasala.Example
                 + $"exists {bowl != null}");
             Console.WriteLine($"Eater: pushed by {player.externalForceAutoFade}, health {player.health}, "
                 + $"camera shakes [{string.Join(", ", HUDManager.Instance.shakes)}], noises {RoundManager.Instance.noisesHeard.Count}");
-            var puddles = UnityEngine.Object.FindObjectsOfType<MeshRenderer>().Where(r => r.name == "TikkaMasalaSplat").ToList();
-            Console.WriteLine($"Puddles: {puddles.Count}, {puddles.Count(p => p.transform.parent != null)} of them in the ship");
+            var puddles = Host.Puddles();
+            Console.WriteLine($"Puddles: {puddles.Length}, {puddles.Count(p => p.transform.parent != null)} of them in the ship");
             Console.WriteLine($"Enemy ahead: {(enemy.isEnemyDead ? "dead" : "alive")}; unkillable enemy: {(unkillable == null ? "removed" : "alive")}");
         }
     }

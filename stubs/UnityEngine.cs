@@ -501,9 +501,9 @@ namespace UnityEngine
             hitInfo = default;
             Vector3 d = direction.normalized;
             bool found = false;
-            foreach (Collider c in Object.live.OfType<Collider>().ToList())
+            foreach (Collider c in Object.FindObjectsOfType<Collider>())
             {
-                if (!c.gameObject.activeInHierarchy || (layerMask & 1 << c.gameObject.layer) == 0) continue;
+                if ((layerMask & 1 << c.gameObject.layer) == 0) continue;
                 if (c.isTrigger && queryTriggerInteraction == QueryTriggerInteraction.Ignore) continue;
                 if (!Enter(c.bounds, origin, d, out float t, out Vector3 normal) || t > maxDistance) continue;
                 if (found && t >= hitInfo.distance) continue;

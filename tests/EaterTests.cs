@@ -77,7 +77,7 @@ namespace TikkaMasala.Tests
             Assert.Equal(2, Host.Run(5f).Count);
             Assert.True(bowl.mainObjectRenderer.enabled);
             Assert.Same(bowl, player.currentlyHeldObjectServer);
-            Assert.Empty(Puddles());
+            Assert.Empty(Host.Puddles());
         }
 
         [Fact]
@@ -119,7 +119,7 @@ namespace TikkaMasala.Tests
             Eat(Host.StartRound());
             Host.Run(5f);
 
-            var puddles = Puddles();
+            var puddles = Host.Puddles();
             Assert.Equal(3, puddles.Length);
             Assert.All(puddles, p => Assert.Equal(0.008f, p.transform.position.y, 4));
         }
@@ -132,7 +132,7 @@ namespace TikkaMasala.Tests
             foreach (float z in new[] { 1f, 2f, 9f }) VomitRunner.AddSplat(new Vector3(0f, 0f, z), Vector3.up);
             Engine.Step();
 
-            var puddles = Puddles().OrderBy(p => p.transform.position.z).ToArray();
+            var puddles = Host.Puddles().OrderBy(p => p.transform.position.z).ToArray();
             Assert.Equal(new[] { 2f, 9f }, puddles.Select(p => p.transform.position.z));
             Assert.Same(StartOfRound.Instance.elevatorTransform, puddles[0].transform.parent);
             Assert.Null(puddles[1].transform.parent);

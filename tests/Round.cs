@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using GameNetcodeStuff;
 using LethalLib.Modules;
 using TikkaMasala.Example;
@@ -37,9 +36,6 @@ namespace TikkaMasala.Tests
             bowl.ItemActivate(true);
             return bowl;
         }
-
-        protected static MeshRenderer[] Puddles() =>
-            UnityEngine.Object.FindObjectsOfType<MeshRenderer>().Where(r => r.name == "TikkaMasalaSplat").ToArray();
 
         protected static string LogOf(Action action)
         {
