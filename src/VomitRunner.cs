@@ -170,9 +170,8 @@ namespace TikkaMasala
                     player.DespawnHeldObject();
                     return;
                 }
-                // Cast so IndexOf compares against the slot array's element type. If the bowl is
-                // in no slot, nothing is removed.
-                int slot = Array.IndexOf(player.ItemSlots, (GrabbableObject)item);
+                // If the bowl is in no slot, nothing is removed.
+                int slot = Array.IndexOf(player.ItemSlots, item);
                 if (slot >= 0) player.DestroyItemInSlotAndSync(slot);
             }
             catch (Exception e) { Plugin.Log.LogError("Could not remove eaten bowl: " + e); }
